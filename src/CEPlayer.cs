@@ -2052,7 +2052,7 @@ public class CEPlayer : CECharacter
 				}
 				break;
 			case 9:
-				CritterEscape.EnemyViewMod = 0.8f;
+				CritterEscape.EnemyViewMod = 1f;
 				if (PrimaryCritterRenderer != null)
 				{
 					PrimaryCritterRenderer.material = BaseCritterMaterial;

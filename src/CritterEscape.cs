@@ -277,7 +277,7 @@ public class CritterEscape : MonoBehaviour
     /// </summary>
     public enum ControlSchemes
     {
-        PathDrawing = 0,
+        LineDraw = 0,
         DPad = 1,
     }
     

@@ -1,0 +1,8 @@
+/// <summary>
+/// A chapter; Name is a localized string id.
+/// </summary>
+public class ChapterMetadata
+{
+	public int Id;
+	public int Name;
+}

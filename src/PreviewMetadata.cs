@@ -1,0 +1,7 @@
+/// <summary>
+/// A preview.
+/// </summary>
+public class PreviewMetadata
+{
+	public int Id;
+}

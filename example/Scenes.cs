@@ -12,8 +12,7 @@ public static class Scenes
 		Debug.LogFormat("[host] scene {0}", name);
 		if (name == "UI_Loading")
 		{
-			// The loading screen boots the backend.
-			ServerManager.Init();
+			new GameObject("LoadingScreen").AddComponent<LoadingScreen>();
 		}
 		else if (name == "UI_About")
 		{
@@ -187,6 +186,20 @@ public static class Scenes
 			guard.pConfused = Prefab("Confused");
 			guard.pAttack = Prefab("Attack");
 			Activate(go);
+		}
+	}
+}
+
+/// <summary>
+/// The loading screen: it boots the backend, and boots it again once a shutdown has taken effect.
+/// </summary>
+public class LoadingScreen : MonoBehaviour
+{
+	void Update()
+	{
+		if (!ServerManager.Initialized)
+		{
+			ServerManager.Init();
 		}
 	}
 }

@@ -157,6 +157,14 @@ public class REUnit : REObject
 	
 	public void SetDestination(Vector3 point)
 	{
+		// A point still within reach of a unit at its destination leaves it there.
+		Vector3 gap = point - CachedTransform.position;
+		gap.y = 0;
+		if(AtDestination && gap.sqrMagnitude <= CompletionLeeway * CompletionLeeway)
+		{
+			Destination = point;
+			return;
+		}
 		bool moved = AtDestination || (point - Destination).sqrMagnitude > 0.01f;
 		Destination = point;
 		AtDestination = false;

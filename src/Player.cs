@@ -351,12 +351,7 @@ public static class Player
 	public static int ActiveCostume
 	{
 		get { return Data.ActiveCostume; }
-		set
-		{
-			if (Data.ActiveCostume == value) return;
-			Data.ActiveCostume = value;
-			Save();
-		}
+		set { Data.ActiveCostume = value; }
 	}
 
 	/// <summary>
@@ -365,12 +360,7 @@ public static class Player
 	public static CritterEscape.ControlSchemes ControlScheme
 	{
 		get { return Data.ControlScheme; }
-		set
-		{
-			if (Data.ControlScheme == value) return;
-			Data.ControlScheme = value;
-			Save();
-		}
+		set { Data.ControlScheme = value; }
 	}
 
 	/// <summary>
@@ -379,12 +369,7 @@ public static class Player
 	public static bool MusicEnabled
 	{
 		get { return Data.MusicEnabled; }
-		set
-		{
-			if (Data.MusicEnabled == value) return;
-			Data.MusicEnabled = value;
-			Save();
-		}
+		set { Data.MusicEnabled = value; }
 	}
 
 	/// <summary>
@@ -393,11 +378,6 @@ public static class Player
 	public static bool Muted
 	{
 		get { return Data.Muted; }
-		set
-		{
-			if (Data.Muted == value) return;
-			Data.Muted = value;
-			Save();
-		}
+		set { Data.Muted = value; }
 	}
 }

@@ -97,16 +97,5 @@ namespace UnityEngine
 				routine.Stop();
 			}
 		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine c in Host.coroutines.ToArray())
-			{
-				if (ReferenceEquals(c.owner, this))
-				{
-					c.Stop();
-				}
-			}
-		}
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Input (keys, mouse, touches, axes fed by the host), Touch, KeyCode. Not Unity's code.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -11,12 +10,10 @@ namespace UnityEngine
 		public Vector2 deltaPosition { get; set; }
 	}
 
-	/// <summary>Input state. The host sets it between frames (Set* calls); Down/Up edges are taken at frame start.</summary>
+	/// <summary>Input state. The host sets it between frames (Set* calls); mouse Down/Up edges are taken at frame start.</summary>
 	public static class Input
 	{
 		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
-		static HashSet<KeyCode> lastKeys = new HashSet<KeyCode>();
-		static HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 		static readonly bool[] buttons = new bool[3];
 		static readonly bool[] lastButtons = new bool[3];
 		static readonly bool[] buttonsDown = new bool[3];
@@ -26,13 +23,10 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get; private set; }
 		public static int touchCount { get { return touchList.Length; } }
-		public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
 
 		public static Touch GetTouch(int index) { return touchList[index]; }
 		public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
 		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-		public static bool GetMouseButton(int button) { return buttons[button]; }
 		public static bool GetMouseButtonDown(int button) { return buttonsDown[button]; }
 		public static bool GetMouseButtonUp(int button) { return buttonsUp[button]; }
 
@@ -57,8 +51,6 @@ namespace UnityEngine
 
 		internal static void BeginFrame()
 		{
-			keysDown = new HashSet<KeyCode>(keys.Where(k => !lastKeys.Contains(k)));
-			lastKeys = new HashSet<KeyCode>(keys);
 			for (int i = 0; i < buttons.Length; i++)
 			{
 				buttonsDown[i] = buttons[i] && !lastButtons[i];
@@ -70,8 +62,6 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			keys.Clear();
-			lastKeys.Clear();
-			keysDown.Clear();
 			for (int i = 0; i < buttons.Length; i++)
 			{
 				buttons[i] = lastButtons[i] = buttonsDown[i] = buttonsUp[i] = false;

@@ -2,31 +2,23 @@
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
 	/// <summary>Small saved settings: read from disk on first use, written by Save.</summary>
 	public static class PlayerPrefs
 	{
-		static Dictionary<string, object> values;
+		static Dictionary<string, int> values;
 
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
 
-		static Dictionary<string, object> Values
+		static Dictionary<string, int> Values
 		{
 			get
 			{
 				if (values == null)
 				{
-					values = new Dictionary<string, object>();
-					if (File.Exists(FilePath))
-					{
-						foreach (var kv in JObject.Parse(File.ReadAllText(FilePath)))
-						{
-							values[kv.Key] = kv.Value.Type == JTokenType.Integer ? (object)kv.Value.Value<int>() : kv.Value.Value<string>();
-						}
-					}
+					values = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, int>>(File.ReadAllText(FilePath)) : new Dictionary<string, int>();
 				}
 				return values;
 			}
@@ -34,19 +26,10 @@ namespace UnityEngine
 
 		public static int GetInt(string key, int defaultValue = 0)
 		{
-			return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
+			return Values.TryGetValue(key, out int v) ? v : defaultValue;
 		}
 
 		public static void SetInt(string key, int value) { Values[key] = value; }
-
-		public static string GetString(string key, string defaultValue = "")
-		{
-			return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-		}
-
-		public static void SetString(string key, string value) { Values[key] = value; }
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteAll() { Values.Clear(); }
 
 		/// <summary>Writes every key to the file.</summary>
 		public static void Save()

@@ -3,11 +3,6 @@ using System;
 
 namespace UnityEngine.Purchasing
 {
-	public class ProductDefinition
-	{
-		public string id { get; internal set; }
-	}
-
 	public class ProductMetadata
 	{
 		public string localizedTitle { get; internal set; }
@@ -16,13 +11,11 @@ namespace UnityEngine.Purchasing
 	/// <summary>A product of the store.</summary>
 	public class Product
 	{
-		public Product(string id, string localizedTitle)
+		public Product(string localizedTitle)
 		{
-			definition = new ProductDefinition { id = id };
 			metadata = new ProductMetadata { localizedTitle = localizedTitle };
 		}
 
-		public ProductDefinition definition { get; }
 		public ProductMetadata metadata { get; }
 	}
 
@@ -59,7 +52,7 @@ namespace UnityEngine.Purchasing
 
 		public void Purchase()
 		{
-			var product = new Product(productId, productId);
+			var product = new Product(productId);
 			if (Store.Current.Charge(product))
 			{
 				onPurchaseComplete?.Invoke(product);

@@ -139,14 +139,5 @@ namespace UnityEngine
 		{
 			localRotation = localRotation * Quaternion.Euler(eulers);
 		}
-
-		public void LookAt(Vector3 worldPosition)
-		{
-			Vector3 d = worldPosition - position;
-			if (d.sqrMagnitude > 0)
-			{
-				rotation = Quaternion.LookRotation(d, Vector3.up);
-			}
-		}
 	}
 }

@@ -63,12 +63,15 @@ public static class Player
 	private static LevelDataContainer Progress;
 
 	/// <summary>
-	/// Makes fresh player data and level progress and saves both.
+	/// Makes fresh level progress, and fresh player data unless some is loaded, and saves both.
 	/// </summary>
 	public static void GenerateData()
 	{
-		Data = new PlayerData();
-		Data.UnlockedChapters.AddRange(FreeChapters);
+		if (Data == null)
+		{
+			Data = new PlayerData();
+			Data.UnlockedChapters.AddRange(FreeChapters);
+		}
 		Progress = new LevelDataContainer();
 		Save();
 	}

@@ -24,6 +24,7 @@ public class BootTests
 		LocalServer.RequiredClientVersion = null;
 		ServerManager.Initialized = false;
 		typeof(ServerManager).GetField("initializing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(Player).GetProperty("Data").SetValue(null, null);
 		TestGame.Log.Clear();
 	}
 
@@ -117,6 +118,25 @@ public class BootTests
 	}
 
 	[Fact]
+	public void MissingLevelProgressIsMadeAnewKeepingTheSavedData()
+	{
+		string dir = TestGame.Boot();
+		Player.Data.TotalButterfliesCollected = 77;
+		Player.UnlockChapter(2);
+		Player.Save();
+		File.Delete(Local(dir, "levels"));
+		Directory.GetFiles(LocalServer.Folder, "levels.json", SearchOption.AllDirectories).ToList().ForEach(File.Delete);
+
+		BootIn(dir);
+
+		Assert.DoesNotContain("Creating default data", TestGame.Log);
+		Assert.Equal(77, Player.Data.TotalButterfliesCollected);
+		Assert.True(Player.ChapterUnlocked(2));
+		Assert.Equal(77, JsonConvert.DeserializeObject<PlayerData>(File.ReadAllText(Local(dir, "data"))).TotalButterfliesCollected);
+		Assert.Empty(JsonConvert.DeserializeObject<LevelDataContainer>(File.ReadAllText(Local(dir, "levels"))).Levels);
+	}
+
+	[Fact]
 	public void LostLoginInfoFallsBackToTheDeviceAccount()
 	{
 		string dir = TestGame.Boot();
@@ -197,10 +217,7 @@ public class BootTests
 		Host.Frame();
 		Assert.Equal("UI_Loading", SceneManager.GetActiveScene().name);
 
-		// The next start signs in with Facebook and gets A's data back from the server. (The loading
-		// scene's own Init comes while ServerManager.Initialized is still set, so Init is called here.)
-		Host.Frame();
-		ServerManager.Init();
+		// The loading screen boots again: it signs in with Facebook and gets A's data back from the server.
 		TestGame.Until(() => ServerManager.Initialized);
 		Assert.Contains(TestGame.Log, l => l.StartsWith("[You42] FACEBOOK_ID: SUCCESS"));
 		Assert.Equal(11, Player.Data.TotalButterfliesCollected);

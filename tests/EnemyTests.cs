@@ -323,7 +323,7 @@ public class EnemyTests
 	public void REUnit_WalksAroundAWallToItsWaypoint()
 	{
 		CEPlayer p = Begin();
-		SetSize(Wall(15), 6);
+		SetSize(Wall(15), 5);
 		NPC_Guardamaton g = Enemy<NPC_Guardamaton>(0, 10, 0, 20);
 		TestGame.Until(() => g.CachedTransform.position.z > 18.5f);
 	}

@@ -34,6 +34,7 @@ static class TestGame
 		LocalServer.RequiredClientVersion = null;
 		ServerManager.Initialized = false;
 		typeof(ServerManager).GetField("initializing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(Player).GetProperty("Data").SetValue(null, null);
 		CritterEscape.ResetLevelStats();
 		CritterEscape.GameplayActive = false;
 		CritterEscape.CurrentPrologueLevel = 0;

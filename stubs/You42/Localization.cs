@@ -10,9 +10,14 @@ namespace You42.Core.Client
     {
         static Languages language = Languages.ENGLISH;
 
-        /// <summary>Answers the language's id and name (e.g. "English"); the flag is not used here (one local server).</summary>
+        /// <summary>Answers the language's id and name (e.g. "English"), or null for a language the server doesn't have; the flag is not used here (one local server).</summary>
         public static void GetLanguageInfo(Languages lang, Action<LanguageModel> cb, bool refresh)
         {
+            if (!Enum.IsDefined(typeof(Languages), lang))
+            {
+                cb(null);
+                return;
+            }
             string name = lang.ToString();
             cb(new LanguageModel() { Id = (int)lang, Name = name.Substring(0, 1) + name.Substring(1).ToLowerInvariant() });
         }

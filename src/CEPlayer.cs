@@ -523,6 +523,7 @@ public class CEPlayer : CECharacter
 			GaseousParticle.transform.position = CachedTransform.position;
 			GaseousParticle.transform.parent = CachedTransform;
 		}
+		GaseousParticle.GetComponent<Renderer>().enabled = true;
 
 		BaseColor = GaseousColor;
 
@@ -551,9 +552,9 @@ public class CEPlayer : CECharacter
 
 		GaseousMode = true;
 
+		BaseColor = GaseousColor;
 		if (!StealthMode)
 		{
-			BaseColor = GaseousColor;
 			SetMaterialColor(BaseColor);
 		}
 
@@ -814,6 +815,7 @@ public class CEPlayer : CECharacter
 		if (DisguiseMode)
 		{
 			StopCoroutine("WelkUniform");
+			StopCoroutine("DisguiseTimer");
 		}
 
 		InfiniWelkUniformActive = true;
@@ -1127,6 +1129,7 @@ public class CEPlayer : CECharacter
 		HulkMode = true;
 
 		HulkOn();
+		HulkScale(1f);
 	}
 
 	public void ActivateMightyMuck()
@@ -1249,7 +1252,7 @@ public class CEPlayer : CECharacter
 
 	/// <summary>
 	/// Shrinks to 0.7 scale over 0.8 s, then flashes for 0.7 s, 1.5 s in all. The scale is set back
-	/// to 1 the next time HulkTimer runs.
+	/// to 1 the next time HulkTimer runs or the infinite hulk starts.
 	/// </summary>
 	private IEnumerator HulkRevertRoutine()
 	{

@@ -182,9 +182,9 @@ public class CameraController : MonoBehaviour {
 			}
 		} else {
 			Player.CameraZoom = Mathf.Clamp(Player.CameraZoom, 2f, 5f);
-			// Tilt and offset only follow zoom up to 3. Above that they keep the last values. At
-			// zoom 2.5, zf is 0.5, giving a tilt of 74.5 and an offset z of -4.5.
-			if(Player.CameraZoom <= 3f) {
+			// Tilt and offset follow zoom up to 3; above that zf is capped at 1 (tilt 89, offset
+			// z -1). At zoom 2.5, zf is 0.5, giving a tilt of 74.5 and an offset z of -4.5.
+			if(Player.CameraZoom <= 5f) {
 				float zf = Player.CameraZoom - 2f;
 				if (zf > 1f) {
 					zf = 1f;

@@ -707,11 +707,11 @@ public class CritterEscape : MonoBehaviour
         }
         else if (pos != CameraController.CachedTransform.position)
         {
-            // The clip is placed one unit from the camera on the line through pos, so distance
+            // The clip is placed one unit from the camera toward pos, so distance
             // rolloff is the same however far away pos is. When pos equals the camera position
             // there is no direction to normalise, which is why a separate branch handles that
             // case.
-            var dir = Vector3.Normalize(CameraController.CachedTransform.position - pos);
+            var dir = Vector3.Normalize(pos - CameraController.CachedTransform.position);
             AudioSource.PlayClipAtPoint(clip, CameraController.CachedTransform.position + dir, volume);
         }
         else
@@ -791,9 +791,9 @@ public class CritterEscape : MonoBehaviour
         
         // Update costume progresses based on the challenge completed.
         var metadata = Levels[Player.CurrentLevel];
-        // Only the eight listed challenge types add one to their costume progress; Bonus,
-        // Butterflies, Training and None add nothing.
-        switch ((ChallengeTypes)metadata.Challenge)
+        // Only a completed challenge of the eight listed types adds one to its costume progress;
+        // Bonus, Butterflies, Training and None add nothing.
+        if (ChallengeCompleted) switch ((ChallengeTypes)metadata.Challenge)
         {
             // Bully
             case ChallengeTypes.Bully: 

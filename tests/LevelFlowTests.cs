@@ -183,7 +183,7 @@ public class LevelFlowTests
 		Assert.Equal(2, shots.Count);
 		Assert.Equal(cam, shots[0]);
 		Assert.Equal(1f, (shots[1] - cam).magnitude, 3);
-		Assert.Equal(0f, Vector3.Cross(shots[1] - cam, far - cam).magnitude, 2);
+		Assert.Equal(1f, Vector3.Dot(shots[1] - cam, Vector3.Normalize(far - cam)), 3);
 		Host.Frame();
 		Assert.Null(GameObject.Find("death"));
 		Assert.Null(GameObject.Find("One shot audio"));
@@ -268,7 +268,7 @@ public class LevelFlowTests
 	}
 
 	[Fact]
-	public void EachChallengeTypeAddsToItsCostumeAndLevel108PlaysTheOutro()
+	public void EachMetChallengeTypeAddsToItsCostumeAndLevel108PlaysTheOutro()
 	{
 		TestGame.Boot();
 		Plant(900, CE.ChallengeTypes.Clever);
@@ -287,6 +287,11 @@ public class LevelFlowTests
 			var changed = Player.Data.CostumeUnlockProgress.Where(kv => kv.Value != before.GetValueOrDefault(kv.Key)).Select(kv => (Props)kv.Key);
 			Assert.Equal(e.Value == null ? new Props[0] : new[] { e.Value.Value }, changed);
 		}
+		At(1);
+		CE.TimesSeenByEnemies = 1;
+		int sneaky = Player.Data.CostumeUnlockProgress[(int)Props.SneakyComplete];
+		CE.LevelCompleted();
+		Assert.Equal(sneaky, Player.Data.CostumeUnlockProgress[(int)Props.SneakyComplete]);
 	}
 
 	[Fact]

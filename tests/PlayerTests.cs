@@ -61,6 +61,8 @@ public class PlayerTests
 
 		Scroll(5f);
 		Assert.Equal(2f, Player.CameraZoom);
+		Scroll(-1.5f);
+		Assert.Equal((89f, -1f), (Player.CameraTilt.x, Player.CameraOffset.z));
 		Scroll(-5f);
 		Assert.Equal(5f, Player.CameraZoom);
 		Scroll(2f);
@@ -271,6 +273,39 @@ public class PlayerTests
 		Assert.True(p.MightyMuckActive && !p.HulkMode && Body(p, "MightyMuck").enabled && !Body(p).enabled);
 		Assert.Equal(17f, p.BonusSpeed);
 		Assert.Equal("mightymuck_loop", CritterEscape.ActiveTheme.clip.name);
+	}
+
+	[Fact]
+	public void InfiniPowerupsTakenMidTimedOnesKeepTheirLook()
+	{
+		CEPlayer p = TestGame.Play(1);
+		p.ActivateWelkUniform();
+		Host.Run(6f);
+		p.ActivateInfiniWelkUniform();
+		Host.Run(2f);
+		Assert.True(p.DisguiseMode && p.WelkHat.enabled);
+
+		p.ActivateGhost();
+		Host.Frame();
+		p.ActivateGaseous();
+		Host.Run(5.2f);
+		Assert.Equal(0.455f, Body(p).material.GetColor("_Color").r, 3);
+
+		Host.Run(3f);
+		p.ActivateGaseous();
+		Renderer gas = p.transform.Find("Gaseous(Clone)").GetComponent<Renderer>();
+		Host.Run(5.5f);
+		TestGame.Until(() => !gas.enabled);
+		p.ActivateInfiniGaseous();
+		Host.Run(2f);
+		Assert.True(p.GaseousMode && gas.enabled);
+
+		p.ActivateCrystalPower();
+		Host.Run(6f);
+		p.ActivateInfiniHulk();
+		Host.Run(2f);
+		Assert.True(p.HulkMode && Body(p, "Hulk").enabled);
+		Assert.Equal(Vector3.one, p.transform.Find("Hulk").localScale);
 	}
 
 	[Fact]

@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -12,20 +11,13 @@ using Xunit;
 
 public class BootTests
 {
-	/// <summary>A fresh engine and backend on an existing data folder (a later start on the same
-	/// device), as TestGame.Reset does but keeping the folder; server folder and Facebook id given.</summary>
+	/// <summary>A later start on the same device (TestGame.Reset keeping the folder); server folder
+	/// and Facebook id given.</summary>
 	static void Restart(string dir, string serverFolder = null, string facebookId = null)
 	{
-		Host.Reset(dir);
-		Host.BuildScene = Scenes.Build;
-		Manager.Shutdown(() => { });
+		TestGame.Reset(dir);
 		LocalServer.Folder = serverFolder;
 		LocalServer.FacebookId = facebookId;
-		LocalServer.RequiredClientVersion = null;
-		ServerManager.Initialized = false;
-		typeof(ServerManager).GetField("initializing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		typeof(Player).GetProperty("Data").SetValue(null, null);
-		TestGame.Log.Clear();
 	}
 
 	static void BootIn(string dir, string serverFolder = null, string facebookId = null)

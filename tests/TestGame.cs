@@ -22,10 +22,11 @@ static class TestGame
 		Application.logMessageReceived += (condition, stackTrace, type) => Log.Add(type == LogType.Exception ? "EXCEPTION " + condition : condition);
 	}
 
-	/// <summary>A fresh engine, data folder and backend, with nothing booted; returns the folder.</summary>
-	public static string Reset()
+	/// <summary>A fresh engine and backend, with nothing booted, on a new data folder or the given
+	/// one (a later start on the same device); returns the folder.</summary>
+	public static string Reset(string dir = null)
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		dir = dir ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Host.Reset(dir);
 		Host.BuildScene = Scenes.Build;
 		Manager.Shutdown(() => { });

@@ -1142,6 +1142,12 @@ public class CEPlayer : CECharacter
 			HulkOff();
 		}
 
+		// A running dash would drop the shared trail when it ends.
+		if (Speeding)
+		{
+			StopCoroutine("Lightning");
+		}
+
 		// The infinite flags make the timed hulk and lightning pickups that check them do nothing,
 		// and MightyMuckActive ends FootstepsRoutine at its next check.
 		MightyMuckActive = true;

@@ -193,8 +193,8 @@ public class CameraController : MonoBehaviour {
 				Player.CameraOffset = new Vector3 (0f, 15f, -8f + 7f * (zf));
 			}
 		}
-		// Exponential approach toward the target zoom at a rate of 25 per second.
-		zoom = zoom - ((zoom - Player.CameraZoom) * Time.deltaTime * 25);
+		// Exponential approach toward the target zoom at a rate of 25 per second, never past it.
+		zoom = zoom - ((zoom - Player.CameraZoom) * Mathf.Min(Time.deltaTime * 25, 1f));
 
 		offset = Vector3.Slerp (offset, Player.CameraOffset, Time.deltaTime * 25);
 		tilt = Vector3.Slerp (tilt, Player.CameraTilt, Time.deltaTime * 25);

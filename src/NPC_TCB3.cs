@@ -1,10 +1,11 @@
 /*
  * A Team2 robot that spins about its up axis at 80 degrees per second and looks for the nearest
  * Team1 unit within view range every 0.2-second AI tick. A unit is attacked when the line-of-sight
- * check returns false, it is within ViewDistance and it lies within 30 degrees of the robot's
- * facing. The attack fires a laser aimed at the unit, catches the player or kills a critter, and
- * hides the scanner for two seconds. Without a target the robot moves between waypoints, and a
- * radar that starts disabled is switched on at the first destination reached.
+ * check returns false, it is within view range (1000 further during an alarm) and it lies within
+ * 30 degrees of the robot's facing. The attack fires a laser aimed at the unit, catches the player
+ * or kills a critter, and hides the scanner for two seconds. Without a target the robot moves
+ * between waypoints, and a radar that starts disabled is switched on at the first destination
+ * reached.
  */
 using UnityEngine;
 using System.Collections;
@@ -111,7 +112,7 @@ public class NPC_TCB3 : CEEnemy
 				if(!targetInSight)
 				{
 					float dist = (CachedTransform.position - theTarget.CachedTransform.position).sqrMagnitude;
-					if(dist <= ViewDistance*ViewDistance)
+					if(dist <= viewDistance*viewDistance)
 					{
 						// targetDir points from the target to the robot, so Angle is 180 when the
 						// target is straight ahead; subtracting 180 gives 0 there, and the test

@@ -358,13 +358,14 @@ public class NPC_WelkScientist : CEEnemy
     // Timing routine for footsteps
     IEnumerator FootstepsRoutine ()
     {
-        // Ends when HasDied is set. Beyond 40 units it polls every frame.
+        // Ends when HasDied is set. Beyond 40 units, or while standing still (Speed 0), it polls
+        // every frame.
         while (!HasDied)
         {
             if (Player.Object != null)
             {
                 float playerDist = (CachedTransform.position - Player.Object.CachedTransform.position).sqrMagnitude;
-                if (playerDist < 40 * 40)
+                if (playerDist < 40 * 40 && Speed > 0)
                 {
                     float speedMod = RunSpeed / Speed;
                     if (!IsIdle && CritterEscape.GameplayActive)

@@ -35,6 +35,7 @@ public class ServerManager : MonoBehaviour
     }
 
     static System.Action<bool> facebookBindingHandler;
+    LoginInfo loginInfo;
     public static void BindFacebook(System.Action<bool> completionHandler)
     {
         ServerManager.facebookBindingHandler = completionHandler;
@@ -93,6 +94,7 @@ public class ServerManager : MonoBehaviour
     void OnInit_LoadLoginInfo()
     {
         Data.Utils.LoadLocal<LoginInfo>("login", (string container, LoginInfo info) => {
+            this.loginInfo = info;
             if (info == null)
             {
                 Debug.Log("No default Login info exists.");
@@ -168,7 +170,8 @@ public class ServerManager : MonoBehaviour
     void OnInit_SaveLoginInfo(AuthenticationMethods method)
     {
         string container = "login";
-        LoginInfo info = new LoginInfo();
+        // The same method keeps the email, password or token that it signed in with.
+        LoginInfo info = (this.loginInfo != null && this.loginInfo.Method == (int)method) ? this.loginInfo : new LoginInfo();
         info.Method = (int)method;
         Data.Utils.SaveLocal<LoginInfo>(container, info, (string defaultContainer, bool success) => {
             if (success)
@@ -303,15 +306,15 @@ public class ServerManager : MonoBehaviour
         });
     }
 
-    void LoadMetadata<T>(string name, System.Action<T> responseHandler) where T:You42.Core.Client.Object
+    void LoadMetadata<T>(string name, System.Action<T> responseHandler) where T:You42.Core.Client.Object, new()
     {
         Data.Utils.UpdateMetadata<T>(name, (string container, T data) => {
             if (data == null)
             {
-                TextAsset textAsset = (TextAsset)Resources.Load(string.Format("Data\\{0}", container), typeof(TextAsset));
+                TextAsset textAsset = (TextAsset)Resources.Load(string.Format("Data/{0}", container), typeof(TextAsset));
                 if (textAsset == null)
                 {
-                    responseHandler.Invoke(null);
+                    responseHandler.Invoke(new T());
                 }
                 else
                 {
@@ -395,6 +398,10 @@ public class ServerManager : MonoBehaviour
     {
         if (response != Manager.ResponseTypes.SUCCESS)
         {
+            if (ServerManager.facebookBindingHandler != null)
+            {
+                ServerManager.facebookBindingHandler.Invoke(false);
+            }
             return;
         }
 

@@ -32,11 +32,15 @@ public class BootTests
 		return Path.Combine(dir, "You42", "local", container + ".json");
 	}
 
+	static string ShippedFile(string name)
+	{
+		return Path.Combine(Path.GetDirectoryName(typeof(ServerManager).Assembly.Location), "Resources", "Data", name + ".json");
+	}
+
 	/// <summary>A container as shipped in the build's Resources/Data.</summary>
 	static T Shipped<T>(string name)
 	{
-		string dir = Path.Combine(Path.GetDirectoryName(typeof(ServerManager).Assembly.Location), "Resources", "Data");
-		return JsonConvert.DeserializeObject<T>(File.ReadAllText(Path.Combine(dir, name + ".json")));
+		return JsonConvert.DeserializeObject<T>(File.ReadAllText(ShippedFile(name)));
 	}
 
 	static JArray Accounts(string serverFolder)
@@ -107,6 +111,38 @@ public class BootTests
 		Assert.True(CritterEscape.Levels.ContainsKey(37));
 		Assert.Equal(1, CritterEscape.Levels[1].ChapterId);
 		Assert.Contains("Failed to add duplicate id [1] with chapter [2] and index [3]", TestGame.Log);
+	}
+
+	[Fact]
+	public void MetadataNeitherCachedNorShippedLeavesItsTableEmptyAndBootCompletes()
+	{
+		string previews = ShippedFile("previews");
+		File.Move(previews, previews + ".off");
+		try
+		{
+			TestGame.Boot();
+		}
+		finally
+		{
+			File.Move(previews + ".off", previews);
+		}
+		Assert.Empty(CritterEscape.Previews);
+		Assert.NotEmpty(CritterEscape.Chapters);
+		Assert.NotEmpty(CritterEscape.Levels);
+	}
+
+	[Fact]
+	public void TokenLoginKeepsItsTokenForTheNextStart()
+	{
+		string dir = TestGame.Boot();
+		string token = (string)Accounts(LocalServer.Folder)[0]["Token"];
+		File.WriteAllText(Local(dir, "login"), new JObject { ["Method"] = 2, ["Token"] = token }.ToString());
+
+		BootIn(dir);
+		BootIn(dir);
+
+		Assert.Contains("Login Response returned with status [SUCCESS]", TestGame.Log);
+		Assert.Equal(token, (string)JObject.Parse(File.ReadAllText(Local(dir, "login")))["Token"]);
 	}
 
 	[Fact]

@@ -175,7 +175,7 @@ public class EnemyTests
 	}
 
 	[Fact]
-	public void TCB3_NotThroughAWall_KillsACritter()
+	public void TCB3_NotThroughAWall_KillsACritter_FurtherDuringAnAlarm()
 	{
 		CEPlayer p = Begin();
 		Put(p, -20);
@@ -188,6 +188,11 @@ public class EnemyTests
 		Object.DestroyImmediate(wall);
 		TestGame.Until(() => c.HasDied, 5);
 		Assert.False(p.HasDied);
+		NPC_EscapingCritter far = Critter(-8);
+		Host.Run(3);
+		Assert.False(far.HasDied);
+		CritterEscape.ActivateAlarm(10f);
+		TestGame.Until(() => far.HasDied, 5);
 	}
 
 	[Fact]
@@ -242,10 +247,10 @@ public class EnemyTests
 	}
 
 	[Fact]
-	public void WelkScientist_RaisesTheAlarm1_5sAfterSeeingThePlayer()
+	public void WelkScientist_RaisesTheAlarm1_5sAfterSeeingThePlayer_ThenWalksOnWithFootsteps()
 	{
 		CEPlayer p = Begin();
-		NPC_WelkScientist s = Enemy<NPC_WelkScientist>(0, 6, 180);
+		NPC_WelkScientist s = Enemy<NPC_WelkScientist>(0, 6, 180, 2, 6);
 		Renderer remote = s.remote.GetComponent<Renderer>();
 		TestGame.Until(() => remote.enabled);
 		float seen = Time.time;
@@ -255,6 +260,9 @@ public class EnemyTests
 		Assert.Equal(1, CritterEscape.TimesSeenByEnemies);
 		Assert.Equal(1, Heard("sAlerted"));
 		Assert.False(p.HasDied);
+		Ears.Heard.Clear();
+		Host.Run(6f);
+		Assert.True(Heard("sFootstep") > 0);
 	}
 
 	[Fact]

@@ -10,10 +10,10 @@ public class PlayerTests
 
 	static bool Clip(CEPlayer p, string clip) => p.transform.Find("Critter").GetComponent<Animation>().IsPlaying(clip);
 
-	static void Scroll(float v)
+	static void Scroll(float v, float frame = 1f / 30f)
 	{
 		Input.SetAxis("Mouse ScrollWheel", v);
-		Host.Frame();
+		Host.Frame(frame);
 		Input.SetAxis("Mouse ScrollWheel", 0);
 	}
 
@@ -65,7 +65,8 @@ public class PlayerTests
 		Assert.Equal((89f, -1f), (Player.CameraTilt.x, Player.CameraOffset.z));
 		Scroll(-5f);
 		Assert.Equal(5f, Player.CameraZoom);
-		Scroll(2f);
+		Scroll(2f, 0.2f);
+		Assert.Equal(3f, Cam.zoom, 3);
 		Assert.Equal(-0.21f, Pinch(), 3);
 	}
 

@@ -13,7 +13,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// Loads assets by path (no extension; '/' or '\\'): .json/.txt -> TextAsset, .wav/.ogg -> AudioClip,
+	/// Loads assets by path (no extension; '/' only, as Unity): .json/.txt -> TextAsset, .wav/.ogg -> AudioClip,
 	/// .mat -> Material, .prefab -> GameObject asset whose lines name the component types to add.
 	/// </summary>
 	public static class Resources
@@ -35,7 +35,7 @@ namespace UnityEngine
 		/// <summary>The asset at path of that type (a component type gives the prefab's component); null if none.</summary>
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			string[] parts = path.Replace('\\', '/').Split('/', StringSplitOptions.RemoveEmptyEntries);
+			string[] parts = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
 			if (parts.Length == 0)
 			{
 				return null;

@@ -1,4 +1,4 @@
-// Switches, traps, actors and critters (jobs J23..J27), in a level with the guard taken out.
+// Switches, traps, actors and critters, in a level with the guard taken out.
 using System;
 using System.Collections.Generic;
 using System.Linq;

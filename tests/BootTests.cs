@@ -1,4 +1,4 @@
-// Boot through ServerManager.Init on the You42 stand-in (J1..J4) and the metadata look-ups (J5).
+// Boot through ServerManager.Init on the You42 stand-in and the metadata look-ups.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

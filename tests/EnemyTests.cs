@@ -1,4 +1,4 @@
-// The enemies (J28-J31) and the unit, character and enemy rules they rest on, played in level 1.
+// The enemies and the unit, character and enemy rules they rest on, played in level 1.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Level flow, jobs J6-J11 and J22: challenges, sound, load, complete, fail, alarm, finish pad.
+// Level flow: challenges, sound, load, complete, fail, alarm, finish pad.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Menus (J12..J15): the About menu, chapter select, chapter purchase and BaseMenu.OnMenuLoaded,
+// Menus: the About menu, chapter select, chapter purchase and BaseMenu.OnMenuLoaded,
 // driven as the host does: scenes from Scenes, taps = the menus' OnButtonTapped_* methods.
 using System;
 using System.Collections.Generic;

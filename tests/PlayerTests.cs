@@ -1,4 +1,4 @@
-// J16-J21: the camera and the player's critter in a level (movement, powerups, deaths, costumes,
+// The camera and the player's critter in a level (movement, powerups, deaths, costumes,
 // triforce and grab), driven through frames and input as the host does.
 using System;
 using UnityEngine;

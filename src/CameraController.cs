@@ -259,7 +259,7 @@ public class CameraController : MonoBehaviour {
 		float spd = zoomSpeed;
 		zoomSpeed = speed;
 
-		Vector3 tempOffset = new Vector3 (offset.x, offset.y, offset.z);
+		Vector3 tempOffset = offset;
 		float tempTargetZoom = Player.CameraZoom;
 
 		offset = new Vector3 (0f, 5f, -8f);
@@ -267,7 +267,7 @@ public class CameraController : MonoBehaviour {
 
 		yield return new WaitForSeconds (time);
 
-		offset = new Vector3 (tempOffset.x, tempOffset.y, tempOffset.z);
+		offset = tempOffset;
 		Player.CameraZoom = tempTargetZoom;
 		zoomSpeed = spd;
 		AnimatedCamera = false;

@@ -370,22 +370,21 @@ public class NPC_Guardamaton : CEEnemy
 		{
 			ActionDelay(3);
 			GetComponent<Animation>().Play("melee_attack1");
-			CECharacter tempTarget = target;
 			yield return new WaitForSeconds(0.3f);
 			if(!Stunned && !HasDied)
 			{
-				if(tempTarget != null)
+				if(target != null)
 				{
-					if(tempTarget.gameObject == Player.Object.gameObject)
+					if(target.gameObject == Player.Object.gameObject)
 					{
 						Player.Object.SetSplattered();
 					}
 					else
 					{
-						tempTarget.Die();
+						target.Die();
 					}
-					GameObject smoke = Instantiate(pAttack, tempTarget.CachedTransform.position + (Vector3.up * tempTarget.CC.center.y), Quaternion.identity) as GameObject;
-					smoke.transform.parent = tempTarget.CachedTransform;
+					GameObject smoke = Instantiate(pAttack, target.CachedTransform.position + (Vector3.up * target.CC.center.y), Quaternion.identity) as GameObject;
+					smoke.transform.parent = target.CachedTransform;
 				}
 			}
 		}

@@ -214,13 +214,13 @@ public class NPC_EscapingCritter : CECharacter
 			
 			CachedCritterRenderer.enabled = false;
 			// Same approach as Melt, using the sliced model and slice sound.
-			GameObject pMelt = Instantiate(SlicedCritterPrefab) as GameObject;
-			pMelt.transform.position = CachedTransform.position;
-			pMelt.transform.localScale = CachedTransform.localScale;
-			pMelt.transform.parent = CachedTransform;
+			GameObject pSliced = Instantiate(SlicedCritterPrefab) as GameObject;
+			pSliced.transform.position = CachedTransform.position;
+			pSliced.transform.localScale = CachedTransform.localScale;
+			pSliced.transform.parent = CachedTransform;
 			
 			
-			Transform[] objects = pMelt.GetComponentsInChildren<Transform>();
+			Transform[] objects = pSliced.GetComponentsInChildren<Transform>();
 			foreach(Transform obj in objects)
 			{
 				if(obj.name == "helmet")

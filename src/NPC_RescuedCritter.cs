@@ -225,10 +225,10 @@ public class NPC_RescuedCritter : CECharacter
 			
 			// The zap effect is parented to ZapBone, so it follows the animated bone during the
 			// zapped clip.
-			GameObject pTemp = Instantiate(pZap) as GameObject;
-			pTemp.transform.position = ZapBone.position;
-			pTemp.transform.rotation = ZapBone.rotation;
-			pTemp.transform.parent = ZapBone;
+			GameObject zap = Instantiate(pZap) as GameObject;
+			zap.transform.position = ZapBone.position;
+			zap.transform.rotation = ZapBone.rotation;
+			zap.transform.parent = ZapBone;
 			
 			CachedModel.GetComponent<Animation>().Play("zapped");
 			

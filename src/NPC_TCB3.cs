@@ -108,8 +108,8 @@ public class NPC_TCB3 : CEEnemy
 				// collider is tested 1 unit above its transform position.
 				rayOrigin.y += theTarget.CachedTransform.GetComponent<Collider>().bounds.size.y * 0.5f;
 				
-				bool targetInSight = CheckLineOfSightFromRegistration(rayOrigin);
-				if(!targetInSight)
+				bool sightBlocked = CheckLineOfSightFromRegistration(rayOrigin);
+				if(!sightBlocked)
 				{
 					float dist = (CachedTransform.position - theTarget.CachedTransform.position).sqrMagnitude;
 					if(dist <= viewDistance*viewDistance)

@@ -320,8 +320,8 @@ public class NPC_WelkGuard : CEEnemy
                         ActionDelay(0.5f);
                         GetComponent<Animation>().Play("confused");
                         PlayDeaggroClip();
-                        GameObject newQuestion = Instantiate(pAlerted, CachedTransform.position + Vector3.up * CC.center.y * 2.0f, Quaternion.identity) as GameObject;
-                        newQuestion.transform.parent = CachedTransform;
+                        GameObject newExclamation = Instantiate(pAlerted, CachedTransform.position + Vector3.up * CC.center.y * 2.0f, Quaternion.identity) as GameObject;
+                        newExclamation.transform.parent = CachedTransform;
                     }
                     Suspecting += 1;
                 }
@@ -354,8 +354,8 @@ public class NPC_WelkGuard : CEEnemy
                             }
 
                             // Show exclamation point
-                            GameObject newQuestion = Instantiate(pAlerted, CachedTransform.position + Vector3.up * CC.center.y * 2.0f, Quaternion.identity) as GameObject;
-                            newQuestion.transform.parent = CachedTransform;
+                            GameObject newExclamation = Instantiate(pAlerted, CachedTransform.position + Vector3.up * CC.center.y * 2.0f, Quaternion.identity) as GameObject;
+                            newExclamation.transform.parent = CachedTransform;
                         }
                     }
 

@@ -194,8 +194,8 @@ public class NPC_WelkScientist : CEEnemy
                                 ActionDelay(0.5f);
                                 GetComponent<Animation>().Play("confused");
                                 // Show exclamation point
-                                GameObject newQuestion = Instantiate(pAlerted, CachedTransform.position + Vector3.up * CC.center.y * 2.0f, Quaternion.identity) as GameObject;
-                                newQuestion.transform.parent = CachedTransform;
+                                GameObject newExclamation = Instantiate(pAlerted, CachedTransform.position + Vector3.up * CC.center.y * 2.0f, Quaternion.identity) as GameObject;
+                                newExclamation.transform.parent = CachedTransform;
                             }
                             Suspecting += 1;
                         }
@@ -205,8 +205,8 @@ public class NPC_WelkScientist : CEEnemy
                             Suspecting = 0;
 
                             // Show exclamation point
-                            GameObject newQuestion = Instantiate(pAlerted, CachedTransform.position + Vector3.up * CC.center.y * 2.0f, Quaternion.identity) as GameObject;
-                            newQuestion.transform.parent = CachedTransform;
+                            GameObject newExclamation = Instantiate(pAlerted, CachedTransform.position + Vector3.up * CC.center.y * 2.0f, Quaternion.identity) as GameObject;
+                            newExclamation.transform.parent = CachedTransform;
 
                             // Restarts AttackRoutine from the beginning, so the 1.5-second warning
                             // starts over.

@@ -242,54 +242,54 @@ public class ServerManager : MonoBehaviour
             CritterEscape.Levels = new Dictionary<int, LevelMetadata>();
 
             // Costumes
-            this.LoadMetadata<CostumeMetadataContainer>("costumes", (CostumeMetadataContainer d1)=> {
-                foreach (CostumeMetadata data in d1.Costumes)
+            this.LoadMetadata<CostumeMetadataContainer>("costumes", (CostumeMetadataContainer costumes)=> {
+                foreach (CostumeMetadata data in costumes.Costumes)
                 {
                     CritterEscape.Costumes.Add(data.Id, data);
                 }
 
                 // Previews
-                this.LoadMetadata<PreviewMetadataContainer>("previews", (PreviewMetadataContainer d2)=> {
-                    foreach (PreviewMetadata data in d2.Previews)
+                this.LoadMetadata<PreviewMetadataContainer>("previews", (PreviewMetadataContainer previews)=> {
+                    foreach (PreviewMetadata data in previews.Previews)
                     {
                         CritterEscape.Previews.Add(data.Id, data);
                     }
 
                     // Challenges
-                    this.LoadMetadata<ChallengeMetadataContainer>("challenges", (ChallengeMetadataContainer d3)=> {
-                        foreach (ChallengeMetadata data in d3.Challenges)
+                    this.LoadMetadata<ChallengeMetadataContainer>("challenges", (ChallengeMetadataContainer challenges)=> {
+                        foreach (ChallengeMetadata data in challenges.Challenges)
                         {
                             CritterEscape.Challenges.Add(data.Id, data);
                         }
 
                         // Chapters
-                        this.LoadMetadata<ChapterMetadataContainer>("chapters", (ChapterMetadataContainer d4)=> {
-                            foreach (ChapterMetadata data in d4.Chapters)
+                        this.LoadMetadata<ChapterMetadataContainer>("chapters", (ChapterMetadataContainer chapters)=> {
+                            foreach (ChapterMetadata data in chapters.Chapters)
                             {
                                 CritterEscape.Chapters.Add(data.Id, data);
                             }
 
                             // Levels
-                            this.LoadMetadata<LevelMetadataContainer>("levels_a", (LevelMetadataContainer d5)=> {
-                                foreach (LevelMetadata data in d5.Levels)
+                            this.LoadMetadata<LevelMetadataContainer>("levels_a", (LevelMetadataContainer levelsA)=> {
+                                foreach (LevelMetadata data in levelsA.Levels)
                                 {
                                     this.AddLevel(data);
                                 }
 
-                                this.LoadMetadata<LevelMetadataContainer>("levels_b", (LevelMetadataContainer d6)=> {
-                                    foreach (LevelMetadata data in d6.Levels)
+                                this.LoadMetadata<LevelMetadataContainer>("levels_b", (LevelMetadataContainer levelsB)=> {
+                                    foreach (LevelMetadata data in levelsB.Levels)
                                     {
                                         this.AddLevel(data);
                                     }
                                     
-                                    this.LoadMetadata<LevelMetadataContainer>("levels_c", (LevelMetadataContainer d7)=> {
-                                        foreach (LevelMetadata data in d7.Levels)
+                                    this.LoadMetadata<LevelMetadataContainer>("levels_c", (LevelMetadataContainer levelsC)=> {
+                                        foreach (LevelMetadata data in levelsC.Levels)
                                         {
                                             this.AddLevel(data);
                                         }
                                         
-                                        this.LoadMetadata<LevelMetadataContainer>("levels_d", (LevelMetadataContainer d8)=> {
-                                            foreach (LevelMetadata data in d8.Levels)
+                                        this.LoadMetadata<LevelMetadataContainer>("levels_d", (LevelMetadataContainer levelsD)=> {
+                                            foreach (LevelMetadata data in levelsD.Levels)
                                             {
                                                 this.AddLevel(data);
                                             }

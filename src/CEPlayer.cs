@@ -162,7 +162,7 @@ public class CEPlayer : CECharacter
 			Camera.main.GetComponent<CameraController>().SetTarget(CachedTransform, false);
 		}
 
-		if (Player.CurrentChapter == 6)
+		if (Player.CurrentChapter == (int)ChapterIdentifiers.HILL)
 		{
 			if (Helmet != null)
 			{
@@ -1500,7 +1500,7 @@ public class CEPlayer : CECharacter
 						{
 							CachedCritterModel.GetComponent<Animation>().Play("scared_run");
 						}
-						else if (Player.CurrentChapter == 6)
+						else if (Player.CurrentChapter == (int)ChapterIdentifiers.HILL)
 						{
 							CachedCritterModel.GetComponent<Animation>()["frolick"].speed = animSpd * 1.3f;
 
@@ -1775,7 +1775,7 @@ public class CEPlayer : CECharacter
 	{
 		base.OnEnterFrame();
 
-		if (Player.CurrentChapter == 6)
+		if (Player.CurrentChapter == (int)ChapterIdentifiers.HILL)
 		{
 
 			int theMask = 1 << REGame.CollisionLayer;
@@ -1919,7 +1919,7 @@ public class CEPlayer : CECharacter
 		{
 			// Line drawing and chapter 6 move plainly, with no distance tracking and no shortfall
 			// push.
-			if (Player.ControlScheme == CritterEscape.ControlSchemes.LineDraw || Player.CurrentChapter == 6)
+			if (Player.ControlScheme == CritterEscape.ControlSchemes.LineDraw || Player.CurrentChapter == (int)ChapterIdentifiers.HILL)
 			{
 				CC.Move(direction * (Speed + BonusSpeed) * SpeedMod * Time.deltaTime);
 			}
@@ -2007,7 +2007,7 @@ public class CEPlayer : CECharacter
 				break;
 			case 0:
 				CritterEscape.SetThemeToBase();
-				if (Player.CurrentChapter == 6)
+				if (Player.CurrentChapter == (int)ChapterIdentifiers.HILL)
 				{
 					DisableRenderers(HelmetRenderers);
 				}

@@ -37,7 +37,7 @@ public class CameraController : MonoBehaviour {
 
 	void Start () {
 		// Chapter 6 uses a lower offset and a far clip plane of 10000.
-		if (Player.CurrentChapter == 6) {
+		if (Player.CurrentChapter == (int)ChapterIdentifiers.HILL) {
 			offset = new Vector3 (0f, 6f, -8f);
 			Camera.main.farClipPlane = 10000f;
 		} else {
@@ -46,7 +46,7 @@ public class CameraController : MonoBehaviour {
 
 		// Chapter 0 takes priority over the level ranges. Levels above 147 keep the scene's
 		// existing background.
-		if (Player.CurrentChapter == 0) {
+		if (Player.CurrentChapter == (int)ChapterIdentifiers.PROLOGUE) {
 			Camera.main.backgroundColor = new Color (0.498f, 0.514f, 0.518f) * 1.0f;
 		} else if (Player.CurrentLevel <= 12) {
 			//DEEP NIGHT
@@ -159,7 +159,7 @@ public class CameraController : MonoBehaviour {
 				// 400 px gives 160000 - 90000 = 70000, so zoom drops by 0.21 (0.35 in chapter 6).
 				float deltaMagnitudeDiff = curTouchDelta.sqrMagnitude - prevTouchDelta.sqrMagnitude;
 
-				if(Player.CurrentChapter == 6){
+				if(Player.CurrentChapter == (int)ChapterIdentifiers.HILL){
 					Player.CameraZoom -= deltaMagnitudeDiff * 0.000005f;
 				} else {
 					Player.CameraZoom -= deltaMagnitudeDiff * 0.000003f;
@@ -171,7 +171,7 @@ public class CameraController : MonoBehaviour {
 			}
 		}
 
-		if(Player.CurrentChapter == 6){
+		if(Player.CurrentChapter == (int)ChapterIdentifiers.HILL){
 			Player.CameraZoom = Mathf.Clamp (Player.CameraZoom, 0.8f, 3.2f);
 			if (Player.CameraZoom <= 3.2f) {
 				// Zoom is clamped to 0.8..3.2, so zf runs from -1.2 to 1.2. At zoom 0.8 the tilt

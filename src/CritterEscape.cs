@@ -183,11 +183,11 @@ public class CritterEscape : MonoBehaviour
 	public static LevelMetadata GetLevelData(int levelId)
 	{
 		// Unknown ids get a logged fallback instead of an exception, so callers always receive an
-		// object. The fallback is level 1 of chapter 1 with challenge 3, which casts to Sneaky.
+		// object. The fallback is level 1 of chapter 1 with the Sneaky challenge.
 		if (Levels == null || !Levels.ContainsKey(levelId))
 		{
 			Debug.LogFormat("Returning default level metadata.");
-			return new LevelMetadata() { LevelId = levelId, Challenge = 3, Index = 1, ChapterId = 1 };
+			return new LevelMetadata() { LevelId = levelId, Challenge = (int)ChallengeTypes.Sneaky, Index = 1, ChapterId = (int)ChapterIdentifiers.CHAPTER1 };
 		}
 		return Levels[levelId];
 	}
@@ -737,11 +737,11 @@ public class CritterEscape : MonoBehaviour
 
         // The first level of chapters 2 and 3 plays an intro movie, and loading waits for its
         // callback; chapter 2 gives "chapter2.mp4".
-        if (level.Index == 1 && (level.ChapterId == 2 || level.ChapterId == 3))
+        if (level.Index == 1 && (level.ChapterId == (int)ChapterIdentifiers.CHAPTER2 || level.ChapterId == (int)ChapterIdentifiers.CHAPTER3))
         {
             MoviePlayer.Play(string.Format("chapter{0}.mp4", level.ChapterId), () => { OnReadyToLoadLevel(id); }, true);
         }
-        else if (level.TransitionId > 0 && (Player.CurrentChapter != 0 || CurrentPrologueLevel == 1))
+        else if (level.TransitionId > 0 && (Player.CurrentChapter != (int)ChapterIdentifiers.PROLOGUE || CurrentPrologueLevel == 1))
         {
             // A transition comic shows only when TransitionId is positive, and in chapter 0 only
             // while CurrentPrologueLevel is 1.
@@ -844,7 +844,7 @@ public class CritterEscape : MonoBehaviour
                 break;
             }
         }
-        if (Player.CurrentChapter == 0)
+        if (Player.CurrentChapter == (int)ChapterIdentifiers.PROLOGUE)
         {
             // The prologue reloads the same level id while CurrentPrologueLevel counts up to 3. At
             // 3, progress is saved and the chapter becomes 1 before the reload.
@@ -856,11 +856,11 @@ public class CritterEscape : MonoBehaviour
             {
                 Player.UpdateCurrentLevelProgress();
                 Player.Save();
-                Player.CurrentChapter = 1;
+                Player.CurrentChapter = (int)ChapterIdentifiers.CHAPTER1;
             }
             LoadLevel(Player.CurrentLevel);
         }
-        else if (Player.CurrentChapter == 5)
+        else if (Player.CurrentChapter == (int)ChapterIdentifiers.BONUS)
         {
             // Bonus crystals count only on the first completion of this level, and they add
             // BonusCrystalsTotal at once rather than 1. Chapter 5 then returns to level select

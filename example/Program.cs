@@ -1,4 +1,4 @@
-// The start: a console host that does the engine's part and no more. It drives frames and input
+// A console host that does the engine's part and no more. It drives frames and input
 // and lets Scenes put each scene's objects in; the game's own classes do the rest. It boots
 // through ServerManager.Init() (the loading scene), opens chapter select, taps Prologue, walks the
 // three prologue stages to the finish pad with the W key into chapter 1's first level, is caught
